@@ -53,7 +53,7 @@ namespace GarveNo.core
             m_abort = false;
             m_context = context;
         }
-        public event DocSyncErrorHandler OnSyncError;
+        public event OnNoteErrorHandler OnSyncError;
         public event DocSyncStatusHandler OnSyncStatus;
         public event DocSyncPercentComplete PercentComplete;
         public static Context CreateContext(UserSettings userSettings, DocumentSyncMapping feedMapping)

@@ -1,7 +1,3 @@
-using google.drive;
-using google.sheets;
-using google.core;
-using google.tasks;
 
 namespace GarveNo.core
 {

@@ -1,7 +1,5 @@
 using System;
 
-using google.sheets;
-using google.core;
 
 namespace GarveNo.core
 {

@@ -227,7 +227,7 @@ namespace GarveNo.core
                     DocumentSyncController controller = new DocumentSyncController(mapping, _syncTable, context, GetDesktopWindow());
                     _activeController = controller;
                     controller.OnSyncStatus += new DocSyncStatusHandler(controller_OnSyncStatus);
-                    controller.OnSyncError += new DocSyncErrorHandler(controller_OnSyncError);
+                    controller.OnSyncError += new OnNoteErrorHandler(controller_OnSyncError);
                     controller.PercentComplete += new DocSyncPercentComplete(controller_PercentComplete);
 
                     if (_statusDialog != null && _statusDialog.Visible == true)

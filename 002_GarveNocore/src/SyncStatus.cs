@@ -1,7 +1,5 @@
 using System.Windows.Forms;
 
-using google.sheets;
-using google.core;
 
 namespace GarveNo.core
 {

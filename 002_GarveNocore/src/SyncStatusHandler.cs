@@ -1,5 +1,3 @@
-using google.core;
-using google.apps;
 
 namespace GarveNo.core
 {
@@ -14,6 +12,4 @@ namespace GarveNo.core
     public delegate void SyncStatusHandler(DocumentSyncMapping syncMapping, string currentAction, string localPath, string remotePath, long fileSize, int index, int items);
 
     public delegate void SetDocSyncStatusHandler(DocumentSyncMapping mapping, string status, string localPath, string remotePath, long fileSize, int index, int items);
-
-    public delegate void DocSyncStatusHandler(DocumentSyncMapping mapping, string status, string localPath, string remotePath, long fileSize, int index, int items);
 }

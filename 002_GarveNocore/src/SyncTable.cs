@@ -438,7 +438,7 @@ namespace GarveNo.core
                     System.Data.DataSet dataSet = new System.Data.DataSet();
                     // MAX over an empty table gives one NULL row, and GetInt32 on it throws
                     // instead of reaching -1.
-                    SQLiteDataReader dr = cmd.ExecuteReader();
+                    using (SQLiteDataReader dr = cmd.ExecuteReader())
                     if (dr.HasRows && dr.Read())
                     {
                         // Reads the id as 32 bits even though the column is a 64-bit integer key.
@@ -463,7 +463,7 @@ namespace GarveNo.core
                 {
                     cmd.Parameters.Add(CreateParameter("@feedId", feedId));
                     System.Data.DataSet dataSet = new System.Data.DataSet();
-                    SQLiteDataReader dr = cmd.ExecuteReader();
+                    using (SQLiteDataReader dr = cmd.ExecuteReader())
                     if (dr.HasRows && dr.Read() && !dr.IsDBNull(0))
                     {
                         return new DateTime(dr.GetInt64(0));
@@ -485,7 +485,7 @@ namespace GarveNo.core
                 {
                     cmd.Parameters.Add(CreateParameter("@feedId", feedId));
                     System.Data.DataSet dataSet = new System.Data.DataSet();
-                    SQLiteDataReader dr = cmd.ExecuteReader();
+                    using (SQLiteDataReader dr = cmd.ExecuteReader())
                     if (dr.HasRows && dr.Read() && !dr.IsDBNull(0))
                     {
                         return new DateTime(dr.GetInt64(0));
