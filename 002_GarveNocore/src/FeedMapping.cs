@@ -73,6 +73,7 @@ namespace GarveNo.core
             Enabled = feedMapping.Enabled;
             DocumentFolderUri = feedMapping.DocumentFolderUri;
             SyncRecursive = feedMapping.SyncRecursive;
+            ExcludeFileSpec = feedMapping.ExcludeFileSpec;
 
         }
 

@@ -466,7 +466,7 @@ namespace GarveNo.core
                     using (SQLiteDataReader dr = cmd.ExecuteReader())
                     if (dr.HasRows && dr.Read() && !dr.IsDBNull(0))
                     {
-                        return new DateTime(dr.GetInt64(0));
+                        return new DateTime(Convert.ToInt64(dr.GetValue(0)));
                     }
 
                     return new DateTime(1970, 1, 1);
@@ -488,7 +488,7 @@ namespace GarveNo.core
                     using (SQLiteDataReader dr = cmd.ExecuteReader())
                     if (dr.HasRows && dr.Read() && !dr.IsDBNull(0))
                     {
-                        return new DateTime(dr.GetInt64(0));
+                        return new DateTime(Convert.ToInt64(dr.GetValue(0)));
                     }
 
                     return new DateTime(1970, 1, 1);
