@@ -68,7 +68,7 @@ namespace GarveNo.core
             try
             {
                 XmlDocument feed = new XmlDocument();
-                feed.Load(new Uri(new Uri(AppDomain.CurrentDomain.BaseDirectory), ConfigurationManager.AppSettings["UpdateFeed"]).AbsoluteUri);
+                feed.Load(new Uri(new Uri(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\') + "/"), ConfigurationManager.AppSettings["UpdateFeed"]).AbsoluteUri);
                 XmlElement release = (XmlElement)feed.DocumentElement.SelectSingleNode(beta ? "beta" : "release");
                 version = release.GetAttribute("version");
                 url = release.GetAttribute("url");
