@@ -629,10 +629,6 @@ namespace GarveNo.core
                     DocumentSyncMapping mapping = new DocumentSyncMapping(edited);
                     if (mapping.Enabled)
                     {
-                        // An empty local folder would sync the current directory.
-                        if (String.IsNullOrEmpty(mapping.localPath))
-                            throw new Exception("Enter the local folder of every enabled mapping.");
-
                         DocumentSyncController.ValidateGoogleAccount(m_settings, mapping);
                         if (String.IsNullOrEmpty(mapping.DocumentFolderName))
                         {
@@ -646,44 +642,22 @@ namespace GarveNo.core
                     }
                     mappings.Add(mapping);
                 }
-            }
-            catch (Exception ex)
-            {
-                new frmError(Controller.GetExceptionMessage(ex), ex).ShowDialog();
-                return;
-            }
 
-            // Kept so that a failed save leaves the settings object as it was.
-            UserSettings previous = new UserSettings(m_settings);
-            try
-            {
                 m_settings.SYNCTASK_SHOWPROG = chkShowProgress.Checked;
                 m_settings.SYNCTASK_MINPROGBOX = chkMinimized.Checked;
                 m_settings.CHECK4UPDATES2 = chkCheckUpdates.Checked;
                 m_settings.CHECK4BETAUPDATES = chkCheckBetaUpdates.Checked;
                 m_settings.DocumentSyncMapping = mappings.ToArray();
                 m_settings.Save();
+
+                SyncTable syncTable = new SyncTable(Controller.SyncTableFile);
+                foreach (string feedId in m_removedFeedIds)
+                    syncTable.RemoveByFeedId(feedId);
             }
             catch (Exception ex)
             {
-                m_settings.CopyFrom(previous);
                 new frmError(Controller.GetExceptionMessage(ex), ex).ShowDialog();
                 return;
-            }
-
-            try
-            {
-                if (m_removedFeedIds.Count > 0)
-                {
-                    SyncTable syncTable = new SyncTable(Controller.SyncTableFile);
-                    foreach (string feedId in m_removedFeedIds)
-                        syncTable.RemoveByFeedId(feedId);
-                }
-            }
-            catch (Exception ex)
-            {
-                // The settings are saved; the rows left behind belong to no mapping any more.
-                EventLogger.TraceError("Unable to remove the sync table rows of a removed mapping.", ex);
             }
 
             this.DialogResult = DialogResult.OK;
