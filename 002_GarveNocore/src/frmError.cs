@@ -11,7 +11,7 @@ namespace GarveNo.core
         private System.ComponentModel.IContainer components = null;
         private System.Windows.Forms.Label lblMessage;
         private System.Windows.Forms.TextBox txtDetails;
-        private System.Windows.Forms.Button btnOK;
+        protected System.Windows.Forms.Button btnOK;
 
         protected override void Dispose(bool disposing)
         {

@@ -9,7 +9,7 @@ using Google.GData.Extensions;
 
 namespace Google.GData.Client.ResumableUpload
 {
-    // Copies entry.MediaSource into the store, raising AsyncOperationProgress per chunk and then always AsyncOperationCompleted
+    // Copies entry.MediaSource into the store, raising AsyncOperationProgress per percent and then always AsyncOperationCompleted
     // (Error: a WebException on failure; ResponseStream: an Atom feed naming the entry). All done before the call returns.
     public class ResumableUploader
     {
@@ -73,11 +73,15 @@ namespace Google.GData.Client.ResumableUpload
             using (var output = File.Create(target))
             {
                 var buffer = new byte[chunkSize];
-                int read;
+                int read, reported = -1;
                 while ((read = input.Read(buffer, 0, buffer.Length)) > 0)
                 {
                     output.Write(buffer, 0, read);
-                    AsyncOperationProgress?.Invoke(this, new AsyncOperationProgressEventArgs(input.Length, input.Position));
+                    var progress = new AsyncOperationProgressEventArgs(input.Length, input.Position);
+                    // Like the server's progress reports: one per percent, not one per chunk.
+                    if (progress.ProgressPercentage != reported)
+                        AsyncOperationProgress?.Invoke(this, progress);
+                    reported = progress.ProgressPercentage;
                 }
             }
         }
