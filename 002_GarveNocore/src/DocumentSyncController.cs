@@ -582,7 +582,7 @@ namespace GarveNo.core
                         string offset = fullPath.Substring(m_docSyncMapping.DocumentFolderName.Length); ;
 
                         string outputPath = m_docSyncMapping.localPath + offset;
-                        outputPath = outputPath.Replace("\\\\", "\\");
+                        outputPath = outputPath.Replace("\\\\", "\\").Replace('\\', Path.DirectorySeparatorChar);
 
                         // Skips any computed path that would resolve outside the local root, for
                         // example through ".." in a collection title.
@@ -702,7 +702,7 @@ namespace GarveNo.core
                         // local root.
                         if (m_docSyncMapping.SyncRecursive == false || googlePath.StartsWith(m_docSyncMapping.DocumentFolderName))
                         {
-                            overridePath = m_docSyncMapping.localPath + (!String.IsNullOrEmpty(googlePath) ? googlePath.Substring(m_docSyncMapping.DocumentFolderName.Length) : "");
+                            overridePath = (m_docSyncMapping.localPath + (!String.IsNullOrEmpty(googlePath) ? googlePath.Substring(m_docSyncMapping.DocumentFolderName.Length) : "")).Replace('\\', Path.DirectorySeparatorChar);
 
                             googlePath += "\\" + Controller.MakeSafeFileName(document.Title.Text);
 
@@ -1052,7 +1052,7 @@ namespace GarveNo.core
                         // Maps a local folder to its collection path by removing the local root;
                         // for example localPath "C:\Sync" with path "C:\Sync\A\B" and folder name
                         // "\Docs" gives "\Docs\A\B".
-                        string folderPath = m_docSyncMapping.DocumentFolderName + path.Replace(m_docSyncMapping.localPath, "");
+                        string folderPath = m_docSyncMapping.DocumentFolderName + path.Replace(m_docSyncMapping.localPath, "").Replace(Path.DirectorySeparatorChar, '\\');
 
                         if (OnSyncStatus != null)
                             OnSyncStatus(m_docSyncMapping, "Syncing Collection ...", path, folderPath, 0, current, folders.Count);
@@ -1130,6 +1130,8 @@ namespace GarveNo.core
                                     folderTokenDescriptor.FolderPath = folderPath;
                                     folderTokenDescriptor.GoogleFolderID = folderUri;
                                     WriteFolderDescriptor(tokenFilePath, folderTokenDescriptor);
+                                    // The cached collection paths name the old place.
+                                    _collectionCache = null;
                                 }
                             }
 
@@ -1177,7 +1179,7 @@ namespace GarveNo.core
                 string uriPath = m_docSyncMapping.DocumentFolderUri;
                 // Same mapping as for folders, using the file's directory; a file directly in the
                 // root maps to DocumentFolderName itself.
-                string googlePath = m_docSyncMapping.DocumentFolderName + Path.GetDirectoryName(localFile).Replace(m_docSyncMapping.localPath, "");
+                string googlePath = m_docSyncMapping.DocumentFolderName + Path.GetDirectoryName(localFile).Replace(m_docSyncMapping.localPath, "").Replace(Path.DirectorySeparatorChar, '\\');
 
                 if (!string.IsNullOrEmpty(googlePath))
                 {
@@ -1192,7 +1194,7 @@ namespace GarveNo.core
                 }
 
                 //skip hidden token files
-                if ((File.GetAttributes(localFile) & FileAttributes.Hidden) == FileAttributes.Hidden)
+                if ((File.GetAttributes(localFile) & FileAttributes.Hidden) == FileAttributes.Hidden || Path.GetFileName(localFile) == m_docSyncMapping.FeedId)
                 {
                     if (String.Compare(Path.GetFileNameWithoutExtension(localFile), m_docSyncMapping.FeedId) == 0 && (uriPath != null))
                     {
@@ -1626,7 +1628,7 @@ namespace GarveNo.core
         {
             Dictionary<string, string> paths = GetCollectionList();
 
-            string[] paths2 = collectionPath.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] paths2 = collectionPath.Split(new char[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
             string entry = null;
 
             string currentPath = "";

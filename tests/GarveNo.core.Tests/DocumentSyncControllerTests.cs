@@ -122,5 +122,24 @@ namespace GarveNo.core.Tests
             Assert.True(File.Exists(Path.Combine(other.localPath, "a.txt")));
             Assert.True(File.Exists(Path.Combine(other.localPath, "z.txt")));
         }
+
+        [Fact]
+        public void SubfoldersBecomeCollectionsAndComeBackAsSubfolders()
+        {
+            mapping.SyncRecursive = true;
+            mapping.DocumentFolderName = "\\Docs";
+            mapping.DocumentFolderUri = Fixture.Controller(mapping, table).GetCollection(mapping.DocumentFolderName, true);
+            Directory.CreateDirectory(Path.Combine(mapping.localPath, "sub"));
+            Local(Path.Combine("sub", "c.txt"), "in sub");
+            DocumentSyncController controller = Fixture.Controller(mapping, table);
+            Assert.True(controller.SyncChangesToGoogle());
+
+            Assert.Equal(new[] { "\\Docs", "\\Docs\\sub" }, controller.GetCollectionList().Keys.OrderBy(k => k).ToArray());
+            Assert.Equal(new[] { "c.txt" }, Fixture.Online(controller).Keys.ToArray());
+
+            DocumentSyncMapping other = Downloader();
+            Assert.True(Fixture.Controller(other, table).SyncChangesToLocal());
+            Assert.Equal("in sub", File.ReadAllText(Path.Combine(other.localPath, "sub", "c.txt")));
+        }
     }
 }
