@@ -439,16 +439,16 @@ namespace GarveNo.core
 
             foreach (DocumentSyncMapping mapping in m_work.DocumentSyncMapping)
             {
-                lstMappings.Items.Add(Caption(mapping));
+                lstMappings.Items.Add(Caption(mapping.localPath));
             }
             if (lstMappings.Items.Count > 0)
                 lstMappings.SelectedIndex = 0;
             UpdateButtons();
         }
 
-        private static string Caption(DocumentSyncMapping mapping)
+        private static string Caption(string localPath)
         {
-            return String.IsNullOrEmpty(mapping.localPath) ? "(new mapping)" : mapping.localPath;
+            return String.IsNullOrEmpty(localPath) ? "(new mapping)" : localPath;
         }
 
         private void UpdateButtons()
@@ -515,15 +515,6 @@ namespace GarveNo.core
             m.AllowRevisions = chkRevisions.Checked;
             m.MakePublic = chkMakePublic.Checked;
             m.ContinueOnError = chkContinueOnError.Checked;
-
-            string caption = Caption(m);
-            if (!caption.Equals(lstMappings.Items[m_current]))
-            {
-                bool loading = m_loading;
-                m_loading = true;
-                lstMappings.Items[m_current] = caption;
-                m_loading = loading;
-            }
         }
 
         private void lstMappings_SelectedIndexChanged(object sender, EventArgs e)
@@ -533,12 +524,8 @@ namespace GarveNo.core
             m_loading = true;
             try
             {
-                int selected = lstMappings.SelectedIndex;
                 StoreFields();
-                // Rewriting a caption may move the selection; put it back.
-                if (lstMappings.SelectedIndex != selected)
-                    lstMappings.SelectedIndex = selected;
-                m_current = selected;
+                m_current = lstMappings.SelectedIndex;
                 if (m_current >= 0)
                     ShowFields(m_work.DocumentSyncMapping[m_current]);
                 else
@@ -556,7 +543,7 @@ namespace GarveNo.core
             // Keeps the list caption in step with the local folder being typed.
             if (m_loading || m_current < 0)
                 return;
-            string caption = String.IsNullOrEmpty(txtLocalPath.Text.Trim()) ? "(new mapping)" : txtLocalPath.Text.Trim();
+            string caption = Caption(txtLocalPath.Text.Trim());
             if (!caption.Equals(lstMappings.Items[m_current]))
             {
                 m_loading = true;
@@ -570,7 +557,7 @@ namespace GarveNo.core
             StoreFields();
             m_work.AddDocumentSyncMapping(new DocumentSyncMapping());
             DocumentSyncMapping added = m_work.DocumentSyncMapping[m_work.DocumentSyncMapping.Length - 1];
-            lstMappings.Items.Add(Caption(added));
+            lstMappings.Items.Add(Caption(added.localPath));
             lstMappings.SelectedIndex = lstMappings.Items.Count - 1;
             txtUsername.Focus();
         }

@@ -184,19 +184,18 @@ namespace Google.GData.Client
 
     public class AtomFeed
     {
-        private readonly Service service;
-        public AtomFeed(Uri uriBase, Service iService) { service = iService; }
+        private readonly DocumentsService service;
+        public AtomFeed(Uri uriBase, Service iService) { service = iService as DocumentsService; }
         public AtomEntryCollection Entries { get; } = new AtomEntryCollection();
         public string NextChunk { get; set; }
 
         // Reads the entry ids of an Atom document and adds each entry as read again from the service's store.
         public void Parse(Stream stream, AlternativeFormat format)
         {
-            var docs = (DocumentsService)service;
             var xml = new XmlDocument();
             xml.Load(stream);
             foreach (XmlNode id in xml.GetElementsByTagName("id", "http://www.w3.org/2005/Atom"))
-                Entries.Add(docs.Load(id.InnerText));
+                Entries.Add(service.Get(id.InnerText));
         }
     }
 

@@ -155,12 +155,6 @@ namespace Google.GData.Documents
             store.Save(r);
         }
 
-        internal DocumentEntry Load(string uri)
-        {
-            DocsStore store = Store();
-            return Build(store, Find(store, uri));
-        }
-
         // The entry an address (or the given id) names, else a 404 failure; trashed ones count as missing unless asked for.
         private static DocsStore.Record Find(DocsStore store, string uri, string id = null, bool trashedToo = false)
         {
