@@ -146,8 +146,8 @@ namespace GarveNo.core
         Dictionary<string, string> _collectionCache = null;
         /// <summary>
         /// Maps full folder path to edit URI. The result is cached for this controller's life;
-        /// GetCollection adds new folders to the same dictionary, and the cache is reset only when
-        /// a lookup fails.
+        /// GetCollection adds new folders to the same dictionary, and the cache is reset when
+        /// a lookup fails and after a collection is renamed or moved.
         /// </summary>
         public Dictionary<string, string> GetCollectionList()
         {

@@ -439,13 +439,15 @@ namespace GarveNo.core
                     // MAX over an empty table gives one NULL row, and GetInt32 on it throws
                     // instead of reaching -1.
                     using (SQLiteDataReader dr = cmd.ExecuteReader())
-                    if (dr.HasRows && dr.Read())
                     {
-                        // Reads the id as 32 bits even though the column is a 64-bit integer key.
-                        return dr.GetInt32(0);
-                    }
+                        if (dr.HasRows && dr.Read())
+                        {
+                            // Reads the id as 32 bits even though the column is a 64-bit integer key.
+                            return dr.GetInt32(0);
+                        }
 
-                    return -1;
+                        return -1;
+                    }
 
                 }
             }
@@ -464,12 +466,14 @@ namespace GarveNo.core
                     cmd.Parameters.Add(CreateParameter("@feedId", feedId));
                     System.Data.DataSet dataSet = new System.Data.DataSet();
                     using (SQLiteDataReader dr = cmd.ExecuteReader())
-                    if (dr.HasRows && dr.Read() && !dr.IsDBNull(0))
                     {
-                        return new DateTime(Convert.ToInt64(dr.GetValue(0)));
-                    }
+                        if (dr.HasRows && dr.Read() && !dr.IsDBNull(0))
+                        {
+                            return new DateTime(Convert.ToInt64(dr.GetValue(0)));
+                        }
 
-                    return new DateTime(1970, 1, 1);
+                        return new DateTime(1970, 1, 1);
+                    }
                 }
             }
         }
@@ -486,12 +490,14 @@ namespace GarveNo.core
                     cmd.Parameters.Add(CreateParameter("@feedId", feedId));
                     System.Data.DataSet dataSet = new System.Data.DataSet();
                     using (SQLiteDataReader dr = cmd.ExecuteReader())
-                    if (dr.HasRows && dr.Read() && !dr.IsDBNull(0))
                     {
-                        return new DateTime(Convert.ToInt64(dr.GetValue(0)));
-                    }
+                        if (dr.HasRows && dr.Read() && !dr.IsDBNull(0))
+                        {
+                            return new DateTime(Convert.ToInt64(dr.GetValue(0)));
+                        }
 
-                    return new DateTime(1970, 1, 1);
+                        return new DateTime(1970, 1, 1);
+                    }
                 }
             }
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Windows.Forms;
 
 namespace GarveNo.core
@@ -15,43 +14,43 @@ namespace GarveNo.core
     public class frmSettingsEx : Form
     {
         private System.ComponentModel.IContainer components = null;
-        private GroupBox grpGeneral;
-        private CheckBox chkShowProgress;
-        private CheckBox chkMinimized;
-        private CheckBox chkCheckUpdates;
-        private CheckBox chkCheckBetaUpdates;
-        private Label lblMappings;
-        private ListBox lstMappings;
-        private Button btnAdd;
-        private Button btnRemove;
-        private GroupBox grpMapping;
-        private CheckBox chkEnabled;
-        private Label lblUsername;
-        private TextBox txtUsername;
-        private Label lblPassword;
-        private TextBox txtPassword;
-        private Label lblLocalPath;
-        private TextBox txtLocalPath;
-        private Label lblFolderName;
-        private TextBox txtFolderName;
-        private Label lblPathSpec;
-        private TextBox txtPathSpec;
-        private Label lblExclude;
-        private TextBox txtExclude;
-        private Label lblDirection;
-        private ComboBox cboDirection;
-        private CheckBox chkSync2Google;
-        private CheckBox chkSync2Outlook;
-        private CheckBox chkRecursive;
-        private CheckBox chkAllowDeletes;
-        private CheckBox chkConfirmDeletes;
-        private CheckBox chkUseTrash;
-        private CheckBox chkConversion;
-        private CheckBox chkRevisions;
-        private CheckBox chkMakePublic;
-        private CheckBox chkContinueOnError;
-        private Button btnOK;
-        private Button btnCancel;
+        private System.Windows.Forms.GroupBox grpGeneral;
+        private System.Windows.Forms.CheckBox chkShowProgress;
+        private System.Windows.Forms.CheckBox chkMinimized;
+        private System.Windows.Forms.CheckBox chkCheckUpdates;
+        private System.Windows.Forms.CheckBox chkCheckBetaUpdates;
+        private System.Windows.Forms.Label lblMappings;
+        private System.Windows.Forms.ListBox lstMappings;
+        private System.Windows.Forms.Button btnAdd;
+        private System.Windows.Forms.Button btnRemove;
+        private System.Windows.Forms.GroupBox grpMapping;
+        private System.Windows.Forms.CheckBox chkEnabled;
+        private System.Windows.Forms.Label lblUsername;
+        private System.Windows.Forms.TextBox txtUsername;
+        private System.Windows.Forms.Label lblPassword;
+        private System.Windows.Forms.TextBox txtPassword;
+        private System.Windows.Forms.Label lblLocalPath;
+        private System.Windows.Forms.TextBox txtLocalPath;
+        private System.Windows.Forms.Label lblFolderName;
+        private System.Windows.Forms.TextBox txtFolderName;
+        private System.Windows.Forms.Label lblPathSpec;
+        private System.Windows.Forms.TextBox txtPathSpec;
+        private System.Windows.Forms.Label lblExclude;
+        private System.Windows.Forms.TextBox txtExclude;
+        private System.Windows.Forms.Label lblDirection;
+        private System.Windows.Forms.ComboBox cboDirection;
+        private System.Windows.Forms.CheckBox chkSync2Google;
+        private System.Windows.Forms.CheckBox chkSync2Outlook;
+        private System.Windows.Forms.CheckBox chkRecursive;
+        private System.Windows.Forms.CheckBox chkAllowDeletes;
+        private System.Windows.Forms.CheckBox chkConfirmDeletes;
+        private System.Windows.Forms.CheckBox chkUseTrash;
+        private System.Windows.Forms.CheckBox chkConversion;
+        private System.Windows.Forms.CheckBox chkRevisions;
+        private System.Windows.Forms.CheckBox chkMakePublic;
+        private System.Windows.Forms.CheckBox chkContinueOnError;
+        private System.Windows.Forms.Button btnOK;
+        private System.Windows.Forms.Button btnCancel;
 
         private UserSettings m_settings;
         private Controller m_controller;
@@ -81,111 +80,131 @@ namespace GarveNo.core
         /// </summary>
         private void InitializeComponent()
         {
-            this.grpGeneral = new GroupBox();
-            this.chkShowProgress = new CheckBox();
-            this.chkMinimized = new CheckBox();
-            this.chkCheckUpdates = new CheckBox();
-            this.chkCheckBetaUpdates = new CheckBox();
-            this.lblMappings = new Label();
-            this.lstMappings = new ListBox();
-            this.btnAdd = new Button();
-            this.btnRemove = new Button();
-            this.grpMapping = new GroupBox();
-            this.chkEnabled = new CheckBox();
-            this.lblUsername = new Label();
-            this.txtUsername = new TextBox();
-            this.lblPassword = new Label();
-            this.txtPassword = new TextBox();
-            this.lblLocalPath = new Label();
-            this.txtLocalPath = new TextBox();
-            this.lblFolderName = new Label();
-            this.txtFolderName = new TextBox();
-            this.lblPathSpec = new Label();
-            this.txtPathSpec = new TextBox();
-            this.lblExclude = new Label();
-            this.txtExclude = new TextBox();
-            this.lblDirection = new Label();
-            this.cboDirection = new ComboBox();
-            this.chkSync2Google = new CheckBox();
-            this.chkSync2Outlook = new CheckBox();
-            this.chkRecursive = new CheckBox();
-            this.chkAllowDeletes = new CheckBox();
-            this.chkConfirmDeletes = new CheckBox();
-            this.chkUseTrash = new CheckBox();
-            this.chkConversion = new CheckBox();
-            this.chkRevisions = new CheckBox();
-            this.chkMakePublic = new CheckBox();
-            this.chkContinueOnError = new CheckBox();
-            this.btnOK = new Button();
-            this.btnCancel = new Button();
+            this.grpGeneral = new System.Windows.Forms.GroupBox();
+            this.chkShowProgress = new System.Windows.Forms.CheckBox();
+            this.chkMinimized = new System.Windows.Forms.CheckBox();
+            this.chkCheckUpdates = new System.Windows.Forms.CheckBox();
+            this.chkCheckBetaUpdates = new System.Windows.Forms.CheckBox();
+            this.lblMappings = new System.Windows.Forms.Label();
+            this.lstMappings = new System.Windows.Forms.ListBox();
+            this.btnAdd = new System.Windows.Forms.Button();
+            this.btnRemove = new System.Windows.Forms.Button();
+            this.grpMapping = new System.Windows.Forms.GroupBox();
+            this.chkEnabled = new System.Windows.Forms.CheckBox();
+            this.lblUsername = new System.Windows.Forms.Label();
+            this.txtUsername = new System.Windows.Forms.TextBox();
+            this.lblPassword = new System.Windows.Forms.Label();
+            this.txtPassword = new System.Windows.Forms.TextBox();
+            this.lblLocalPath = new System.Windows.Forms.Label();
+            this.txtLocalPath = new System.Windows.Forms.TextBox();
+            this.lblFolderName = new System.Windows.Forms.Label();
+            this.txtFolderName = new System.Windows.Forms.TextBox();
+            this.lblPathSpec = new System.Windows.Forms.Label();
+            this.txtPathSpec = new System.Windows.Forms.TextBox();
+            this.lblExclude = new System.Windows.Forms.Label();
+            this.txtExclude = new System.Windows.Forms.TextBox();
+            this.lblDirection = new System.Windows.Forms.Label();
+            this.cboDirection = new System.Windows.Forms.ComboBox();
+            this.chkSync2Google = new System.Windows.Forms.CheckBox();
+            this.chkSync2Outlook = new System.Windows.Forms.CheckBox();
+            this.chkRecursive = new System.Windows.Forms.CheckBox();
+            this.chkAllowDeletes = new System.Windows.Forms.CheckBox();
+            this.chkConfirmDeletes = new System.Windows.Forms.CheckBox();
+            this.chkUseTrash = new System.Windows.Forms.CheckBox();
+            this.chkConversion = new System.Windows.Forms.CheckBox();
+            this.chkRevisions = new System.Windows.Forms.CheckBox();
+            this.chkMakePublic = new System.Windows.Forms.CheckBox();
+            this.chkContinueOnError = new System.Windows.Forms.CheckBox();
+            this.btnOK = new System.Windows.Forms.Button();
+            this.btnCancel = new System.Windows.Forms.Button();
             this.grpGeneral.SuspendLayout();
             this.grpMapping.SuspendLayout();
             this.SuspendLayout();
+            // 
             // grpGeneral
+            // 
             this.grpGeneral.Controls.Add(this.chkShowProgress);
             this.grpGeneral.Controls.Add(this.chkMinimized);
             this.grpGeneral.Controls.Add(this.chkCheckUpdates);
             this.grpGeneral.Controls.Add(this.chkCheckBetaUpdates);
-            this.grpGeneral.Location = new Point(12, 12);
+            this.grpGeneral.Location = new System.Drawing.Point(12, 12);
             this.grpGeneral.Name = "grpGeneral";
-            this.grpGeneral.Size = new Size(656, 72);
+            this.grpGeneral.Size = new System.Drawing.Size(656, 72);
             this.grpGeneral.TabIndex = 0;
             this.grpGeneral.TabStop = false;
             this.grpGeneral.Text = "General";
+            // 
             // chkShowProgress
+            // 
             this.chkShowProgress.AutoSize = true;
-            this.chkShowProgress.Location = new Point(12, 20);
+            this.chkShowProgress.Location = new System.Drawing.Point(12, 20);
             this.chkShowProgress.Name = "chkShowProgress";
             this.chkShowProgress.TabIndex = 0;
             this.chkShowProgress.Text = "Show the progress window";
+            // 
             // chkMinimized
+            // 
             this.chkMinimized.AutoSize = true;
-            this.chkMinimized.Location = new Point(330, 20);
+            this.chkMinimized.Location = new System.Drawing.Point(330, 20);
             this.chkMinimized.Name = "chkMinimized";
             this.chkMinimized.TabIndex = 1;
             this.chkMinimized.Text = "Start the progress window minimized";
+            // 
             // chkCheckUpdates
+            // 
             this.chkCheckUpdates.AutoSize = true;
-            this.chkCheckUpdates.Location = new Point(12, 44);
+            this.chkCheckUpdates.Location = new System.Drawing.Point(12, 44);
             this.chkCheckUpdates.Name = "chkCheckUpdates";
             this.chkCheckUpdates.TabIndex = 2;
             this.chkCheckUpdates.Text = "Check for updates";
+            // 
             // chkCheckBetaUpdates
+            // 
             this.chkCheckBetaUpdates.AutoSize = true;
-            this.chkCheckBetaUpdates.Location = new Point(330, 44);
+            this.chkCheckBetaUpdates.Location = new System.Drawing.Point(330, 44);
             this.chkCheckBetaUpdates.Name = "chkCheckBetaUpdates";
             this.chkCheckBetaUpdates.TabIndex = 3;
             this.chkCheckBetaUpdates.Text = "Check for beta updates";
+            // 
             // lblMappings
+            // 
             this.lblMappings.AutoSize = true;
-            this.lblMappings.Location = new Point(12, 94);
+            this.lblMappings.Location = new System.Drawing.Point(12, 94);
             this.lblMappings.Name = "lblMappings";
             this.lblMappings.TabIndex = 1;
             this.lblMappings.Text = "Sync mappings:";
+            // 
             // lstMappings
+            // 
             this.lstMappings.FormattingEnabled = true;
             this.lstMappings.IntegralHeight = false;
             this.lstMappings.HorizontalScrollbar = true;
-            this.lstMappings.Location = new Point(12, 112);
+            this.lstMappings.Location = new System.Drawing.Point(12, 112);
             this.lstMappings.Name = "lstMappings";
-            this.lstMappings.Size = new Size(180, 342);
+            this.lstMappings.Size = new System.Drawing.Size(180, 342);
             this.lstMappings.TabIndex = 2;
             this.lstMappings.SelectedIndexChanged += new System.EventHandler(this.lstMappings_SelectedIndexChanged);
+            // 
             // btnAdd
-            this.btnAdd.Location = new Point(12, 462);
+            // 
+            this.btnAdd.Location = new System.Drawing.Point(12, 462);
             this.btnAdd.Name = "btnAdd";
-            this.btnAdd.Size = new Size(85, 23);
+            this.btnAdd.Size = new System.Drawing.Size(85, 23);
             this.btnAdd.TabIndex = 3;
             this.btnAdd.Text = "Add";
             this.btnAdd.Click += new System.EventHandler(this.btnAdd_Click);
+            // 
             // btnRemove
-            this.btnRemove.Location = new Point(107, 462);
+            // 
+            this.btnRemove.Location = new System.Drawing.Point(107, 462);
             this.btnRemove.Name = "btnRemove";
-            this.btnRemove.Size = new Size(85, 23);
+            this.btnRemove.Size = new System.Drawing.Size(85, 23);
             this.btnRemove.TabIndex = 4;
             this.btnRemove.Text = "Remove";
             this.btnRemove.Click += new System.EventHandler(this.btnRemove_Click);
+            // 
             // grpMapping
+            // 
             this.grpMapping.Controls.Add(this.chkEnabled);
             this.grpMapping.Controls.Add(this.lblUsername);
             this.grpMapping.Controls.Add(this.txtUsername);
@@ -212,183 +231,239 @@ namespace GarveNo.core
             this.grpMapping.Controls.Add(this.chkMakePublic);
             this.grpMapping.Controls.Add(this.chkContinueOnError);
             this.grpMapping.Enabled = false;
-            this.grpMapping.Location = new Point(204, 90);
+            this.grpMapping.Location = new System.Drawing.Point(204, 90);
             this.grpMapping.Name = "grpMapping";
-            this.grpMapping.Size = new Size(464, 395);
+            this.grpMapping.Size = new System.Drawing.Size(464, 395);
             this.grpMapping.TabIndex = 5;
             this.grpMapping.TabStop = false;
             this.grpMapping.Text = "Selected mapping";
+            // 
             // chkEnabled
+            // 
             this.chkEnabled.AutoSize = true;
-            this.chkEnabled.Location = new Point(12, 20);
+            this.chkEnabled.Location = new System.Drawing.Point(12, 20);
             this.chkEnabled.Name = "chkEnabled";
             this.chkEnabled.TabIndex = 0;
             this.chkEnabled.Text = "Enabled";
+            // 
             // lblUsername
+            // 
             this.lblUsername.AutoSize = true;
-            this.lblUsername.Location = new Point(12, 50);
+            this.lblUsername.Location = new System.Drawing.Point(12, 50);
             this.lblUsername.Name = "lblUsername";
             this.lblUsername.TabIndex = 1;
             this.lblUsername.Text = "Google username:";
+            // 
             // txtUsername
-            this.txtUsername.Location = new Point(170, 47);
+            // 
+            this.txtUsername.Location = new System.Drawing.Point(170, 47);
             this.txtUsername.Name = "txtUsername";
-            this.txtUsername.Size = new Size(282, 20);
+            this.txtUsername.Size = new System.Drawing.Size(282, 20);
             this.txtUsername.TabIndex = 2;
+            // 
             // lblPassword
+            // 
             this.lblPassword.AutoSize = true;
-            this.lblPassword.Location = new Point(12, 77);
+            this.lblPassword.Location = new System.Drawing.Point(12, 77);
             this.lblPassword.Name = "lblPassword";
             this.lblPassword.TabIndex = 3;
             this.lblPassword.Text = "Google password:";
+            // 
             // txtPassword
-            this.txtPassword.Location = new Point(170, 74);
+            // 
+            this.txtPassword.Location = new System.Drawing.Point(170, 74);
             this.txtPassword.Name = "txtPassword";
             this.txtPassword.PasswordChar = '*';
-            this.txtPassword.Size = new Size(282, 20);
+            this.txtPassword.Size = new System.Drawing.Size(282, 20);
             this.txtPassword.TabIndex = 4;
+            // 
             // lblLocalPath
+            // 
             this.lblLocalPath.AutoSize = true;
-            this.lblLocalPath.Location = new Point(12, 104);
+            this.lblLocalPath.Location = new System.Drawing.Point(12, 104);
             this.lblLocalPath.Name = "lblLocalPath";
             this.lblLocalPath.TabIndex = 5;
             this.lblLocalPath.Text = "Local folder:";
+            // 
             // txtLocalPath
-            this.txtLocalPath.Location = new Point(170, 101);
+            // 
+            this.txtLocalPath.Location = new System.Drawing.Point(170, 101);
             this.txtLocalPath.Name = "txtLocalPath";
-            this.txtLocalPath.Size = new Size(282, 20);
+            this.txtLocalPath.Size = new System.Drawing.Size(282, 20);
             this.txtLocalPath.TabIndex = 6;
             this.txtLocalPath.TextChanged += new System.EventHandler(this.txtLocalPath_TextChanged);
+            // 
             // lblFolderName
+            // 
             this.lblFolderName.AutoSize = true;
-            this.lblFolderName.Location = new Point(12, 131);
+            this.lblFolderName.Location = new System.Drawing.Point(12, 131);
             this.lblFolderName.Name = "lblFolderName";
             this.lblFolderName.TabIndex = 7;
             this.lblFolderName.Text = "Google collection (\\Docs):";
+            // 
             // txtFolderName
-            this.txtFolderName.Location = new Point(170, 128);
+            // 
+            this.txtFolderName.Location = new System.Drawing.Point(170, 128);
             this.txtFolderName.Name = "txtFolderName";
-            this.txtFolderName.Size = new Size(282, 20);
+            this.txtFolderName.Size = new System.Drawing.Size(282, 20);
             this.txtFolderName.TabIndex = 8;
+            // 
             // lblPathSpec
+            // 
             this.lblPathSpec.AutoSize = true;
-            this.lblPathSpec.Location = new Point(12, 158);
+            this.lblPathSpec.Location = new System.Drawing.Point(12, 158);
             this.lblPathSpec.Name = "lblPathSpec";
             this.lblPathSpec.TabIndex = 9;
             this.lblPathSpec.Text = "File pattern:";
+            // 
             // txtPathSpec
-            this.txtPathSpec.Location = new Point(170, 155);
+            // 
+            this.txtPathSpec.Location = new System.Drawing.Point(170, 155);
             this.txtPathSpec.Name = "txtPathSpec";
-            this.txtPathSpec.Size = new Size(282, 20);
+            this.txtPathSpec.Size = new System.Drawing.Size(282, 20);
             this.txtPathSpec.TabIndex = 10;
+            // 
             // lblExclude
+            // 
             this.lblExclude.AutoSize = true;
-            this.lblExclude.Location = new Point(12, 185);
+            this.lblExclude.Location = new System.Drawing.Point(12, 185);
             this.lblExclude.Name = "lblExclude";
             this.lblExclude.TabIndex = 11;
             this.lblExclude.Text = "Excluded extensions:";
+            // 
             // txtExclude
-            this.txtExclude.Location = new Point(170, 182);
+            // 
+            this.txtExclude.Location = new System.Drawing.Point(170, 182);
             this.txtExclude.Name = "txtExclude";
-            this.txtExclude.Size = new Size(282, 20);
+            this.txtExclude.Size = new System.Drawing.Size(282, 20);
             this.txtExclude.TabIndex = 12;
+            // 
             // lblDirection
+            // 
             this.lblDirection.AutoSize = true;
-            this.lblDirection.Location = new Point(12, 212);
+            this.lblDirection.Location = new System.Drawing.Point(12, 212);
             this.lblDirection.Name = "lblDirection";
             this.lblDirection.TabIndex = 13;
             this.lblDirection.Text = "Which side goes first:";
+            // 
             // cboDirection
-            this.cboDirection.DropDownStyle = ComboBoxStyle.DropDownList;
+            // 
+            this.cboDirection.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.cboDirection.FormattingEnabled = true;
             this.cboDirection.Items.AddRange(new object[] {
             "Upload first (local to Google)",
             "Download first (Google to local)"});
-            this.cboDirection.Location = new Point(170, 209);
+            this.cboDirection.Location = new System.Drawing.Point(170, 209);
             this.cboDirection.Name = "cboDirection";
-            this.cboDirection.Size = new Size(282, 21);
+            this.cboDirection.Size = new System.Drawing.Size(282, 21);
             this.cboDirection.TabIndex = 14;
+            // 
             // chkSync2Google
+            // 
             this.chkSync2Google.AutoSize = true;
-            this.chkSync2Google.Location = new Point(12, 246);
+            this.chkSync2Google.Location = new System.Drawing.Point(12, 246);
             this.chkSync2Google.Name = "chkSync2Google";
             this.chkSync2Google.TabIndex = 15;
             this.chkSync2Google.Text = "Upload changes";
+            // 
             // chkSync2Outlook
+            // 
             this.chkSync2Outlook.AutoSize = true;
-            this.chkSync2Outlook.Location = new Point(236, 246);
+            this.chkSync2Outlook.Location = new System.Drawing.Point(236, 246);
             this.chkSync2Outlook.Name = "chkSync2Outlook";
             this.chkSync2Outlook.TabIndex = 16;
             this.chkSync2Outlook.Text = "Download changes";
+            // 
             // chkRecursive
+            // 
             this.chkRecursive.AutoSize = true;
-            this.chkRecursive.Location = new Point(12, 272);
+            this.chkRecursive.Location = new System.Drawing.Point(12, 272);
             this.chkRecursive.Name = "chkRecursive";
             this.chkRecursive.TabIndex = 17;
             this.chkRecursive.Text = "Include subfolders";
+            // 
             // chkAllowDeletes
+            // 
             this.chkAllowDeletes.AutoSize = true;
-            this.chkAllowDeletes.Location = new Point(236, 272);
+            this.chkAllowDeletes.Location = new System.Drawing.Point(236, 272);
             this.chkAllowDeletes.Name = "chkAllowDeletes";
             this.chkAllowDeletes.TabIndex = 18;
             this.chkAllowDeletes.Text = "Allow deletes";
+            // 
             // chkConfirmDeletes
+            // 
             this.chkConfirmDeletes.AutoSize = true;
-            this.chkConfirmDeletes.Location = new Point(12, 298);
+            this.chkConfirmDeletes.Location = new System.Drawing.Point(12, 298);
             this.chkConfirmDeletes.Name = "chkConfirmDeletes";
             this.chkConfirmDeletes.TabIndex = 19;
             this.chkConfirmDeletes.Text = "Confirm deletes";
+            // 
             // chkUseTrash
+            // 
             this.chkUseTrash.AutoSize = true;
-            this.chkUseTrash.Location = new Point(236, 298);
+            this.chkUseTrash.Location = new System.Drawing.Point(236, 298);
             this.chkUseTrash.Name = "chkUseTrash";
             this.chkUseTrash.TabIndex = 20;
             this.chkUseTrash.Text = "Deleted documents to the trash";
+            // 
             // chkConversion
+            // 
             this.chkConversion.AutoSize = true;
-            this.chkConversion.Location = new Point(12, 324);
+            this.chkConversion.Location = new System.Drawing.Point(12, 324);
             this.chkConversion.Name = "chkConversion";
             this.chkConversion.TabIndex = 21;
             this.chkConversion.Text = "Convert to Google formats";
+            // 
             // chkRevisions
+            // 
             this.chkRevisions.AutoSize = true;
-            this.chkRevisions.Location = new Point(236, 324);
+            this.chkRevisions.Location = new System.Drawing.Point(236, 324);
             this.chkRevisions.Name = "chkRevisions";
             this.chkRevisions.TabIndex = 22;
             this.chkRevisions.Text = "Keep revisions";
+            // 
             // chkMakePublic
+            // 
             this.chkMakePublic.AutoSize = true;
-            this.chkMakePublic.Location = new Point(12, 350);
+            this.chkMakePublic.Location = new System.Drawing.Point(12, 350);
             this.chkMakePublic.Name = "chkMakePublic";
             this.chkMakePublic.TabIndex = 23;
             this.chkMakePublic.Text = "Make the collection public";
+            // 
             // chkContinueOnError
+            // 
             this.chkContinueOnError.AutoSize = true;
-            this.chkContinueOnError.Location = new Point(236, 350);
+            this.chkContinueOnError.Location = new System.Drawing.Point(236, 350);
             this.chkContinueOnError.Name = "chkContinueOnError";
             this.chkContinueOnError.TabIndex = 24;
             this.chkContinueOnError.Text = "Continue on error";
+            // 
             // btnOK
-            this.btnOK.Location = new Point(502, 497);
+            // 
+            this.btnOK.Location = new System.Drawing.Point(502, 497);
             this.btnOK.Name = "btnOK";
-            this.btnOK.Size = new Size(80, 23);
+            this.btnOK.Size = new System.Drawing.Size(80, 23);
             this.btnOK.TabIndex = 6;
             this.btnOK.Text = "OK";
             this.btnOK.Click += new System.EventHandler(this.btnOK_Click);
+            // 
             // btnCancel
-            this.btnCancel.DialogResult = DialogResult.Cancel;
-            this.btnCancel.Location = new Point(588, 497);
+            // 
+            this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.btnCancel.Location = new System.Drawing.Point(588, 497);
             this.btnCancel.Name = "btnCancel";
-            this.btnCancel.Size = new Size(80, 23);
+            this.btnCancel.Size = new System.Drawing.Size(80, 23);
             this.btnCancel.TabIndex = 7;
             this.btnCancel.Text = "Cancel";
             this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
+            // 
             // frmSettingsEx
+            // 
             this.AcceptButton = this.btnOK;
-            this.AutoScaleDimensions = new SizeF(6F, 13F);
-            this.AutoScaleMode = AutoScaleMode.Font;
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.CancelButton = this.btnCancel;
-            this.ClientSize = new Size(680, 532);
+            this.ClientSize = new System.Drawing.Size(680, 532);
             this.Controls.Add(this.grpGeneral);
             this.Controls.Add(this.lblMappings);
             this.Controls.Add(this.lstMappings);
@@ -397,11 +472,11 @@ namespace GarveNo.core
             this.Controls.Add(this.grpMapping);
             this.Controls.Add(this.btnOK);
             this.Controls.Add(this.btnCancel);
-            this.FormBorderStyle = FormBorderStyle.FixedDialog;
+            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.Name = "frmSettingsEx";
-            this.StartPosition = FormStartPosition.CenterScreen;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "GarveNo - Settings";
             this.grpGeneral.ResumeLayout(false);
             this.grpGeneral.PerformLayout();

@@ -21,7 +21,6 @@ namespace Google.GData.AccessControl
     public class AclScope
     {
         public string Type { get; set; }
-        public string Value { get; set; }
     }
 
     public class AclQuery : FeedQuery { }

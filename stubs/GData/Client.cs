@@ -26,8 +26,8 @@ namespace Google.GData.Client
 
         internal static WebException Http(int code, string status) =>
             new WebException("The remote server returned an error: (" + code + ") " + status + ".", WebExceptionStatus.ProtocolError);
-        internal static GDataRequestException Failed(string what, int code = 404, string status = "Not Found") =>
-            new GDataRequestException("Execution of request failed: " + what, Http(code, status));
+        internal static GDataRequestException Failed(string what) =>
+            new GDataRequestException("Execution of request failed: " + what, Http(404, "Not Found"));
     }
 
     // Request settings are kept as given; nothing goes over a network, so they change nothing.
@@ -180,7 +180,7 @@ namespace Google.GData.Client
 
     public class AtomEntryCollection : List<AtomEntry> { }
 
-    public enum AlternativeFormat { Atom, Rss }
+    public enum AlternativeFormat { Atom }
 
     public class AtomFeed
     {
@@ -199,7 +199,7 @@ namespace Google.GData.Client
         }
     }
 
-    public enum QueryCategoryOperator { AND, OR }
+    public enum QueryCategoryOperator { AND }
 
     public class QueryCategory
     {
@@ -219,9 +219,8 @@ namespace Google.GData.Client
 
     public class MediaFileSource
     {
-        public MediaFileSource(string fileName, string contentType) { Name = fileName; ContentType = contentType; }
+        public MediaFileSource(string fileName, string contentType) { Name = fileName; }
         public string Name { get; }
-        public string ContentType { get; }
         public long ContentLength => File.Exists(Name) ? new FileInfo(Name).Length : 0;
 
         // The content type of a known extension (the service's document types), else null.

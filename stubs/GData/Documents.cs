@@ -44,7 +44,7 @@ namespace Google.GData.Documents
             bool folders = query.Categories.Any(c => c.Category?.Term != null && c.Category.Term.Split('#').Last() == "folder");
             var feed = new DocumentsFeed(query.Uri, this);
             feed.Entries.AddRange(store.All()
-                .Where(r => (!r.Trashed || query.ShowDeleted) && (r.Kind == "folder") == folders && (query.Title == null || r.Title == query.Title))
+                .Where(r => !r.Trashed && (r.Kind == "folder") == folders && (query.Title == null || r.Title == query.Title))
                 .OrderBy(r => r.Title, StringComparer.Ordinal).ThenBy(r => r.Id, StringComparer.Ordinal).Select(r => Build(store, r)));
             return feed;
         }
@@ -57,7 +57,7 @@ namespace Google.GData.Documents
             feed.Entries.AddRange(r.Acl.Select(x => new AclEntry
             {
                 Owner = this, TargetId = r.Id, Role = new AclRole(x.ElementAtOrDefault(1)),
-                Scope = new AclScope { Type = x[0], Value = x.ElementAtOrDefault(2) },
+                Scope = new AclScope { Type = x[0] },
             }));
             return feed;
         }
@@ -86,7 +86,7 @@ namespace Google.GData.Documents
             if (entry is AclEntry acl)
             {
                 var r = Find(store, null, target);
-                var rule = new[] { acl.Scope.Type, acl.Role.Value, acl.Scope.Value }.Where(x => x != null).ToArray();
+                var rule = new[] { acl.Scope.Type, acl.Role.Value }.Where(x => x != null).ToArray();
                 if (!r.Acl.Any(x => x.SequenceEqual(rule))) r.Acl.Add(rule);
                 store.Save(r);
                 acl.Owner = this;
@@ -99,34 +99,22 @@ namespace Google.GData.Documents
                 store.Commit(folder);
                 return (T)(AtomEntry)Build(store, folder);
             }
-            if (entry.Id == null) throw new GDataRequestException("Only collections, collection members and access rules can be inserted.", (Exception)null);
             var existing = Find(store, entry.Id.AbsoluteUri);
             if (target != null && !existing.Parents.Contains(target))
             {
-                if (IsWithin(store, target, existing.Id)) throw GDataRequestException.Failed(uri.AbsoluteUri, 400, "Bad Request");
                 existing.Parents.Add(target);
                 store.Save(existing);
             }
             return (T)(AtomEntry)Build(store, existing);
         }
 
-        private static bool IsWithin(DocsStore store, string folder, string ancestor, int depth = 0) => folder == ancestor
-            || (depth < 100 && (store.Load(folder)?.Parents.Any(p => IsWithin(store, p, ancestor, depth + 1)) ?? false));
-
-        // ".../{collection}/contents/{id}" takes the entry out of that collection (folder%3Aroot: the top); an entry address trashes it.
+        // ".../{collection}/contents/{id}" takes the entry out of that collection (folder%3Aroot: the top).
         public void Delete(Uri uri, string etag)
         {
             DocsStore store = Store();
             List<string> parts = Addresses.Segments(uri.AbsoluteUri);
-            if (parts.Count >= 3 && parts[1] == "contents")
-            {
-                var r = Find(store, uri.AbsoluteUri, parts[2]);
-                if (r.Parents.Remove(parts[0])) store.Save(r);
-                return;
-            }
-            var entry = Find(store, uri.AbsoluteUri);
-            entry.Trashed = true;
-            store.Commit(entry);
+            var r = Find(store, uri.AbsoluteUri, parts[2]);
+            if (r.Parents.Remove(parts[0])) store.Save(r);
         }
 
         public void Delete(AtomEntry entry, bool permanently)
@@ -151,7 +139,7 @@ namespace Google.GData.Documents
             DocsStore store = Store();
             if (!(entry is AclEntry acl)) { store.Remove(Find(store, entry.Id?.AbsoluteUri, null, true)); return; }
             var r = Find(store, null, acl.TargetId);
-            r.Acl.RemoveAll(x => x[0] == acl.Scope.Type && x.ElementAtOrDefault(1) == acl.Role.Value && x.ElementAtOrDefault(2) == acl.Scope.Value);
+            r.Acl.RemoveAll(x => x[0] == acl.Scope.Type && x.ElementAtOrDefault(1) == acl.Role.Value);
             store.Save(r);
         }
 
