@@ -125,15 +125,7 @@ namespace GarveNo.core
 
         public static bool CanReadFile(string filePath)
         {
-            try
-            {
-                File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.None).Close();
-                return true;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
+            return UserSettings.CanReadFile(filePath);
         }
     }
 }

@@ -120,7 +120,7 @@ namespace GarveNo.core {
       DocumentSyncMapping = (DocumentSyncMapping[])docMaps.ToArray(typeof(DocumentSyncMapping));
     }
 
-    private bool CanReadFile(string filePath) {
+    internal static bool CanReadFile(string filePath) {
       try {
         FileStream fStream = File.Open(filePath,
         FileMode.Open, FileAccess.Read, FileShare.None);

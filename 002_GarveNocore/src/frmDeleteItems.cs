@@ -117,11 +117,10 @@ namespace GarveNo.core
         {
             InitializeComponent();
 
-            string items = "documents";
             if (deleteType == DeleteType.Local)
-                lblMessage.Text = "The following " + items + " no longer exist in the Google collection and will be deleted from the local folder " + location + ":";
+                lblMessage.Text = "The following documents no longer exist in the Google collection and will be deleted from the local folder " + location + ":";
             else
-                lblMessage.Text = "The following " + items + " no longer exist in the local folder and will be deleted from the Google collection " + location + ":";
+                lblMessage.Text = "The following documents no longer exist in the local folder and will be deleted from the Google collection " + location + ":";
         }
 
         public void AddSelection(string name, object item)
