@@ -73,7 +73,7 @@ namespace GarveNo.core
             FileInfo info = new FileInfo(m_filename);
             // Once the file passes the limit the whole log is discarded rather than trimmed, so
             // earlier entries are lost.
-            if (info.Length > m_maxSizeMB)
+            if (info.Exists && info.Length > m_maxSizeMB)
             {
                 Clean();
             }

@@ -314,7 +314,7 @@ namespace GarveNo.core
                         if (!originalExtension.ToLower().EndsWith(".xls")) fullOutputPath += ".xls";
                     }
                 }
-                if (documentEntry.IsPDF)
+                if (documentEntry.IsPresentation)
                 {
                     if (String.IsNullOrEmpty(originalExtension) || (String.Compare(originalExtension.ToLower(), ".ppt") == 0))
                     {
@@ -502,7 +502,7 @@ namespace GarveNo.core
         {
 
 
-            m_webException = e.Error as WebException;
+            m_webException = e.Error as WebException ?? (e.Error != null ? new WebException(e.Error.Message, e.Error) : null);
 
             m_responseStream = e.ResponseStream;
 
@@ -745,11 +745,11 @@ namespace GarveNo.core
                                 if (syncEntry != null && syncEntry.ID > 0 && googlePath != syncEntry.GOOGLE_PATH)
                                 {
                                     //if google drive file was moved to different folder then move within google sync ...
-                                    if (Directory.Exists(syncEntry.LOCALFILE_NAME))
+                                    if (File.Exists(syncEntry.LOCALFILE_NAME))
                                     {
                                         if (String.Compare(Path.GetDirectoryName(syncEntry.LOCALFILE_NAME), Path.GetDirectoryName(finalPath), true) != 0)
                                         {
-                                            Directory.Move(Path.GetDirectoryName(syncEntry.LOCALFILE_NAME), Path.GetDirectoryName(finalPath));
+                                            File.Move(syncEntry.LOCALFILE_NAME, finalPath);
                                         }
                                         else
                                         {
@@ -840,7 +840,10 @@ namespace GarveNo.core
 
                     SyncEntry entry = m_syncTable.GetEntry(id, m_docSyncMapping.FeedId);
                     if (entry == null)
+                    {
                         m_syncTable.RemoveEntry(entry);
+                        continue;
+                    }
                     form.AddSelection(entry.LOCALFILE_NAME, entry);
                 }
 
@@ -1078,7 +1081,7 @@ namespace GarveNo.core
                             if (folderTokenDescriptor == null)
                             {
 
-                                folderUri = GetCollection(folderPath, true);
+                                folderUri = GetCollection(folderPath, false);
 
                                 // A null result means the cached collection list was stale; the
                                 // cache is dropped and the lookup retried with creation allowed.
@@ -1284,7 +1287,7 @@ namespace GarveNo.core
 
                         if ((documentEntry != null) && syncEntry != null)
                         {
-                            if(String.Compare(syncEntry.LOCALFILE_NAME, Path.GetFileName(localFile), true) != 0)
+                            if(String.Compare(Path.GetFileName(syncEntry.LOCALFILE_NAME), Path.GetFileName(localFile), true) != 0)
                             {
                                 documentEntry.Title = new AtomTextConstruct(); 
                                 documentEntry.Title.Text = Path.GetFileName(localFile);

@@ -51,6 +51,9 @@ namespace GarveNo.core
         {
             StackTrace stackTrace = new StackTrace(1);
             StackFrame frame = stackTrace.GetFrame(0);
+            // Called from TraceError, the header names TraceError's caller.
+            if (frame.GetMethod().ReflectedType == typeof(EventLogger))
+                frame = stackTrace.GetFrame(1);
             Type type = frame.GetMethod().ReflectedType;
             System.Reflection.MethodBase method = frame.GetMethod();
             string source = type.Name + "::" + method.Name;

@@ -319,7 +319,7 @@ namespace GarveNo.core
                 // update.
                 _userSettings.SYNCTASK_LASTSYNC = DateTime.Now;
                 _userSettings.Save();
-                if (_statusDialog != null && _statusDialog.Visible == true)
+                if (_statusDialog != null && _statusDialog.IsHandleCreated == true)
                 {
                     _statusDialog.BeginInvoke(new BasicCallbackHandler(_statusDialog.Close));
                 }

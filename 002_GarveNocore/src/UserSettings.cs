@@ -55,7 +55,6 @@ namespace GarveNo.core {
 
     public UserSettings(){
       m_filePath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Sample Vendor\docSync\settings.dat";
-      Load(m_filePath);
     }
 
     public UserSettings(string filePath){

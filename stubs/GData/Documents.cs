@@ -130,6 +130,7 @@ namespace Google.GData.Documents
             DocsStore store = Store();
             var r = Find(store, entry.Id?.AbsoluteUri);
             r.Title = entry.Title?.Text ?? r.Title;
+            r.Summary = entry.Summary?.Text ?? r.Summary;
             store.Commit(r);
             return Build(store, r);
         }
@@ -158,7 +159,7 @@ namespace Google.GData.Documents
             var e = new DocumentEntry
             {
                 Owner = this, Kind = r.Kind, ResourceId = r.Id,
-                Title = new AtomTextConstruct { Text = r.Title },
+                Title = new AtomTextConstruct { Text = r.Title }, Summary = new AtomTextConstruct { Text = r.Summary },
                 Id = new AtomId(Addresses.IdUri(r.Id)),
                 SelfUri = new AtomUri(self), EditUri = new AtomUri(self),
                 Content = new AtomContent { Src = new AtomUri(r.Kind == "folder" ? self + "/contents" : Addresses.Download(r.Id, r.Kind)) },
@@ -185,6 +186,7 @@ namespace Google.GData.Documents
         public List<AtomLink> ParentFolders { get; } = new List<AtomLink>();
         public bool IsDocument => Kind == "document";
         public bool IsSpreadsheet => Kind == "spreadsheet";
+        public bool IsPresentation => Kind == "presentation";
         public bool IsPDF => Kind == "pdf";
         public bool IsFolder => Kind == "folder";
         public bool ReadOnly => false;

@@ -16,7 +16,7 @@ namespace Google.GData.Client
     {
         internal class Record
         {
-            public string Id, Kind = "file", Title = "", Md5, Md5b;
+            public string Id, Kind = "file", Title = "", Summary, Md5, Md5b;
             public List<string> Parents = new List<string>();
             public List<string[]> Acl = new List<string[]>();
             public DateTime Updated;
@@ -83,6 +83,7 @@ namespace Google.GData.Client
                     case "id": r.Id = value; break;
                     case "kind": r.Kind = value; break;
                     case "title": r.Title = text.StartsWith(" ") ? text.Substring(1) : text; break;
+                    case "summary": r.Summary = value; break;
                     case "parent": r.Parents.Add(value); break;
                     case "trashed": r.Trashed = value == "true"; break;
                     case "md5Checksum": r.Md5 = value; break;
@@ -106,6 +107,7 @@ namespace Google.GData.Client
         public void Save(Record r)
         {
             var lines = new List<string> { "# GData stand-in: one online entry (README); data-written is its .data file's write time", "id: " + r.Id, "kind: " + r.Kind, "title: " + r.Title };
+            if (r.Summary != null) lines.Add("summary: " + r.Summary);
             lines.AddRange(r.Parents.Select(p => "parent: " + p));
             lines.Add("updated: " + r.Updated.ToUniversalTime().ToString("o", CultureInfo.InvariantCulture));
             lines.Add("trashed: " + (r.Trashed ? "true" : "false"));

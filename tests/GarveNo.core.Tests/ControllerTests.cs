@@ -17,8 +17,10 @@ namespace GarveNo.core.Tests
             TraceListener listener = Trace.Listeners.OfType<ApplicationTraceListener>().Last();
             try
             {
+                Trace.WriteLine("not ours", "Other");
                 EventLogger.Trace("first line");
                 Assert.Contains("first line", File.ReadAllText(log));
+                Assert.DoesNotContain("not ours", File.ReadAllText(log));
 
                 string line = new string('x', 1000);
                 for (int i = 0; i < 1100; i++)

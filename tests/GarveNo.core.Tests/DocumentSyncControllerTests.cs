@@ -22,6 +22,15 @@ namespace GarveNo.core.Tests
             return Directory.GetFiles(Path.Combine(Fixture.Store, mapping.Username), "*.meta").Select(File.ReadAllText).ToArray();
         }
 
+        /// <summary>
+        /// Changes the .meta of the online entry with this title, as an edit made online.
+        /// </summary>
+        private void EditOnline(string title, Func<string, string> change)
+        {
+            string meta = Directory.GetFiles(Path.Combine(Fixture.Store, mapping.Username), "*.meta").Single(m => File.ReadAllText(m).Contains("title: " + title + "\n"));
+            File.WriteAllText(meta, change(File.ReadAllText(meta)));
+        }
+
         [Fact]
         public void UploadsNewFilesOnceAndNeverExcludedOnes()
         {
@@ -36,6 +45,12 @@ namespace GarveNo.core.Tests
 
             Assert.True(Fixture.Controller(mapping, table).SyncChangesToGoogle());
             Assert.Equal(uploaded, Fixture.Online(controller)["a.txt"].Updated);
+
+            EditOnline("a.txt", m => m + "summary: described online\n");
+            File.AppendAllText(Path.Combine(mapping.localPath, "a.txt"), " changed");
+            Assert.True(Fixture.Controller(mapping, table).SyncChangesToGoogle());
+            Assert.NotEqual(uploaded, Fixture.Online(controller)["a.txt"].Updated);
+            Assert.Equal("described online", Fixture.Online(controller)["a.txt"].Summary.Text);
         }
 
         [Fact]
@@ -91,6 +106,15 @@ namespace GarveNo.core.Tests
             string a = Path.Combine(other.localPath, "a.txt"), b = Path.Combine(other.localPath, "b.txt");
             Assert.Equal("beta", File.ReadAllText(b));
 
+            Local("deck.ppt", "slides");
+            Local("report.pdf", "%PDF");
+            Fixture.Controller(mapping, table).SyncChangesToGoogle();
+            EditOnline("deck.ppt", m => m.Replace("title: deck.ppt", "title: deck"));
+            EditOnline("report.pdf", m => m.Replace("title: report.pdf", "title: report"));
+            Assert.True(Fixture.Controller(other, table).SyncChangesToLocal());
+            Assert.Equal("slides", File.ReadAllText(Path.Combine(other.localPath, "deck.ppt")));
+            Assert.Equal("%PDF", File.ReadAllText(Path.Combine(other.localPath, "report")));
+
             File.WriteAllText(a, "kept locally");
             string meta = Directory.GetFiles(Path.Combine(Fixture.Store, mapping.Username), "*.meta").Single(m => File.ReadAllText(m).Contains("title: b.txt"));
             File.WriteAllText(Path.ChangeExtension(meta, ".data"), "beta changed online");
@@ -140,6 +164,13 @@ namespace GarveNo.core.Tests
             DocumentSyncMapping other = Downloader();
             Assert.True(Fixture.Controller(other, table).SyncChangesToLocal());
             Assert.Equal("in sub", File.ReadAllText(Path.Combine(other.localPath, "sub", "c.txt")));
+
+            var collections = Fixture.Controller(mapping, table).GetCollectionList();
+            Func<string, string> id = path => Uri.UnescapeDataString(Path.GetFileName(collections[path]));
+            EditOnline("c.txt", m => m.Replace("parent: " + id("\\Docs\\sub"), "parent: " + id("\\Docs")));
+            Assert.True(Fixture.Controller(other, table).SyncChangesToLocal());
+            Assert.False(File.Exists(Path.Combine(other.localPath, "sub", "c.txt")));
+            Assert.Equal("in sub", File.ReadAllText(Path.Combine(other.localPath, "c.txt")));
         }
     }
 }

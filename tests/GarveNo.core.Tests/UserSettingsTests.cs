@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Xunit;
 
@@ -23,6 +24,27 @@ namespace GarveNo.core.Tests
             UserSettings loaded = new UserSettings(path);
             Assert.True(loaded.SYNCTASK_SHOWPROG);
             Assert.True(mapping.Compare(loaded.DocumentSyncMapping[0]));
+        }
+
+        [Fact]
+        public void ASettingsFileLoadsBesideAnExistingDefaultOne()
+        {
+            string data = Fixture.NewFolder();
+            Directory.CreateDirectory(Path.Combine(data, "Sample Vendor", "docSync"));
+            File.WriteAllText(Path.Combine(data, "Sample Vendor", "docSync", "settings.dat"), "");
+            string previous = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
+            try
+            {
+                UserSettings settings = Fixture.Settings();
+                settings.SYNCTASK_SHOWPROG = true;
+                settings.Save();
+                Assert.True(new UserSettings(settings.FilePath).SYNCTASK_SHOWPROG);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", previous);
+            }
         }
 
         [Fact]
