@@ -23,11 +23,19 @@ namespace GarveNo.core.Tests
         }
 
         /// <summary>
+        /// The .meta file of the online entry with this title.
+        /// </summary>
+        private string Meta(string title)
+        {
+            return Directory.GetFiles(Path.Combine(Fixture.Store, mapping.Username), "*.meta").Single(m => File.ReadAllText(m).Contains("title: " + title + "\n"));
+        }
+
+        /// <summary>
         /// Changes the .meta of the online entry with this title, as an edit made online.
         /// </summary>
         private void EditOnline(string title, Func<string, string> change)
         {
-            string meta = Directory.GetFiles(Path.Combine(Fixture.Store, mapping.Username), "*.meta").Single(m => File.ReadAllText(m).Contains("title: " + title + "\n"));
+            string meta = Meta(title);
             File.WriteAllText(meta, change(File.ReadAllText(meta)));
         }
 
@@ -116,7 +124,7 @@ namespace GarveNo.core.Tests
             Assert.Equal("%PDF", File.ReadAllText(Path.Combine(other.localPath, "report")));
 
             File.WriteAllText(a, "kept locally");
-            string meta = Directory.GetFiles(Path.Combine(Fixture.Store, mapping.Username), "*.meta").Single(m => File.ReadAllText(m).Contains("title: b.txt"));
+            string meta = Meta("b.txt");
             File.WriteAllText(Path.ChangeExtension(meta, ".data"), "beta changed online");
             File.SetLastWriteTimeUtc(Path.ChangeExtension(meta, ".data"), DateTime.UtcNow.AddMinutes(1));
             Assert.True(Fixture.Controller(other, table).SyncChangesToLocal());
