@@ -12,14 +12,14 @@ namespace GarveNo.core
     {
         public const string CATEGORY_GARVENO = "GarveNo";
 
-        private int m_maxSizeMB = 5;
+        private int m_maxSizeBytes = 5;
 
         public int MaxSize
         {
-            get { return m_maxSizeMB; }
+            get { return m_maxSizeBytes; }
             // The getter returns the stored byte count while the setter takes megabytes; for
             // example setting 5 stores 5000000.
-            set { m_maxSizeMB = value * 1000000; }
+            set { m_maxSizeBytes = value * 1000000; }
         }
         
         private string m_filename;
@@ -42,7 +42,7 @@ namespace GarveNo.core
         {
             m_filename = filename;
             // Decimal megabytes: 5 becomes 5000000 bytes, not 5242880.
-            m_maxSizeMB = maxSizeMB * 1000000;
+            m_maxSizeBytes = maxSizeMB * 1000000;
         }
         #endregion Constructor ApplicationTraceListener(string)
         
@@ -73,7 +73,7 @@ namespace GarveNo.core
             FileInfo info = new FileInfo(m_filename);
             // Once the file passes the limit the whole log is discarded rather than trimmed, so
             // earlier entries are lost.
-            if (info.Exists && info.Length > m_maxSizeMB)
+            if (info.Exists && info.Length > m_maxSizeBytes)
             {
                 Clean();
             }

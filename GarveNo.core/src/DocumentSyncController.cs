@@ -109,11 +109,11 @@ namespace GarveNo.core
             if (entry.ParentFolders.Count == 0)
                 return;
 
-            foreach (DocumentEntry entry2 in feed.Entries)
+            foreach (DocumentEntry folder in feed.Entries)
             {
-                if (entry2.SelfUri.Content == entry.ParentFolders[0].HRef)
+                if (folder.SelfUri.Content == entry.ParentFolders[0].HRef)
                 {
-                    GetFullFolderPath(entry2, feed, ref fullPath);
+                    GetFullFolderPath(folder, feed, ref fullPath);
                 }
             }
 
@@ -438,9 +438,9 @@ namespace GarveNo.core
                 m_webException = null;
                 // The async insert and update are waited on synchronously; the completion handler
                 // stores the error and response and then sets this event.
-                m_mutex = new System.Threading.ManualResetEvent(false);
+                m_uploadCompleted = new System.Threading.ManualResetEvent(false);
                 ru.InsertAsync(authenticator, documentEntry, true);
-                m_mutex.WaitOne();
+                m_uploadCompleted.WaitOne();
 
                 if (m_webException != null)
                 {
@@ -457,11 +457,11 @@ namespace GarveNo.core
                 documentEntry.MediaSource = new MediaFileSource(fileName, contentType);
 
                 m_webException = null;
-                m_mutex = new System.Threading.ManualResetEvent(false);
+                m_uploadCompleted = new System.Threading.ManualResetEvent(false);
                 ru.Convert = convert;
                 ru.NewRevision = revision;
                 ru.UpdateAsync(authenticator, documentEntry, this);
-                m_mutex.WaitOne();
+                m_uploadCompleted.WaitOne();
 
                 if (m_webException != null)
                 {
@@ -491,7 +491,7 @@ namespace GarveNo.core
         }
 
         private WebException m_webException;
-        private System.Threading.ManualResetEvent m_mutex;
+        private System.Threading.ManualResetEvent m_uploadCompleted;
         private Stream m_responseStream;
 
         /// <summary>
@@ -506,7 +506,7 @@ namespace GarveNo.core
 
             m_responseStream = e.ResponseStream;
 
-            m_mutex.Set();
+            m_uploadCompleted.Set();
         }
 
         public DocumentEntry AssignToCollection(DocumentEntry sourceEntry, string destFolderUri)
@@ -808,9 +808,9 @@ namespace GarveNo.core
 
                                 if (OnSyncError != null)
                                 {
-                                    bool encorrectError = false;
-                                    OnSyncError(ex, m_docSyncMapping, ex.Message, ref encorrectError);
-                                    if (encorrectError)
+                                    bool cancel = false;
+                                    OnSyncError(ex, m_docSyncMapping, ex.Message, ref cancel);
+                                    if (cancel)
                                     {
                                         return false;
                                     }
@@ -1170,7 +1170,7 @@ namespace GarveNo.core
             String[] files = Directory.GetFiles(m_docSyncMapping.localPath, m_docSyncMapping.localPathSpec, ((!m_docSyncMapping.SyncRecursive || string.IsNullOrEmpty(m_docSyncMapping.DocumentFolderUri)) ? SearchOption.TopDirectoryOnly : SearchOption.AllDirectories));
 
 
-            Dictionary<string, string> paths2 = GetCollectionList();
+            Dictionary<string, string> collections = GetCollectionList();
 
             List<string> filter = m_docSyncMapping.ExcludeFileSpec.ToLower().Split(new char[] { Convert.ToChar(";") }, StringSplitOptions.RemoveEmptyEntries).ToList();
             files = files.Where(x => !filter.Contains(Path.GetExtension(x).ToLower())).ToArray();
@@ -1186,9 +1186,9 @@ namespace GarveNo.core
 
                 if (!string.IsNullOrEmpty(googlePath))
                 {
-                    if (paths2.ContainsKey(googlePath))
+                    if (collections.ContainsKey(googlePath))
                     {
-                        uriPath = paths2[googlePath];
+                        uriPath = collections[googlePath];
                     }
                     else
                     {
@@ -1409,9 +1409,9 @@ namespace GarveNo.core
 
                     if (OnSyncError != null)
                     {
-                        bool encorrectError = false;
-                        OnSyncError(ex, m_docSyncMapping, ex.Message, ref encorrectError);
-                        if (encorrectError)
+                        bool cancel = false;
+                        OnSyncError(ex, m_docSyncMapping, ex.Message, ref cancel);
+                        if (cancel)
                         {
                             return false;
                         }
@@ -1631,11 +1631,11 @@ namespace GarveNo.core
         {
             Dictionary<string, string> paths = GetCollectionList();
 
-            string[] paths2 = collectionPath.Split(new char[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] segments = collectionPath.Split(new char[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
             string entry = null;
 
             string currentPath = "";
-            foreach (string path in paths2)
+            foreach (string path in segments)
             {
                 currentPath += "\\" + path;
                 if (paths.ContainsKey(currentPath))
@@ -1778,7 +1778,7 @@ namespace GarveNo.core
             return string.Format("0x{0:x}", FileIndex);
         }
 
-        private DocumentEntry FindGoogleDocument(string fileName, string folderUri, DocumentSyncMapping feedMapping, SyncTable m_syncTable)
+        private DocumentEntry FindGoogleDocument(string fileName, string folderUri, DocumentSyncMapping feedMapping, SyncTable syncTable)
         {
             EventLogger.Trace("Criteria = Filename [" + fileName + "]");
             DocumentsListQuery query = new DocumentsListQuery();
@@ -1794,7 +1794,7 @@ namespace GarveNo.core
             {
                 foreach (DocumentEntry entry in feed.Entries)
                 {
-                    if (m_syncTable.Find(
+                    if (syncTable.Find(
                             feedMapping.FeedId,
                             Path.GetFileName(entry.SelfUri.Content.ToString()),
                             feedMapping.DocumentFolderUri,

@@ -147,12 +147,12 @@ namespace GarveNo.core
             _mimeTable = new Dictionary<string, string>();
             // CodeBase is a file URI. Converting it to a local path finds MimeTable.xml beside the
             // assembly, not in the current directory.
-            string exe = System.IO.Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).LocalPath);
-            exe = System.IO.Path.Combine(exe, "MimeTable.xml");
+            string file = System.IO.Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).LocalPath);
+            file = System.IO.Path.Combine(file, "MimeTable.xml");
             XmlDocument doc = new XmlDocument();
             // With no resolver, the document cannot fetch external DTDs or entities.
             doc.XmlResolver = null;
-            doc.Load(exe);
+            doc.Load(file);
             foreach (XmlElement elem in doc.SelectNodes("//Type"))
             {
                 // Add throws on a repeated ext, so a duplicate entry makes construction fail. A
