@@ -58,10 +58,7 @@ namespace GarveNo.core
         public event DocSyncPercentComplete PercentComplete;
         public static Context CreateContext(UserSettings userSettings, DocumentSyncMapping feedMapping)
         {
-            Context zenmeraDriveContext2 = null;
-
-
-            zenmeraDriveContext2 = new Context();
+            Context zenmeraDriveContext2 = new Context();
             zenmeraDriveContext2.GoogleDocuments = new DocumentsService("gDocumentService");
             if ((feedMapping.Username != null) && (feedMapping.Password != null))
             {
@@ -73,26 +70,24 @@ namespace GarveNo.core
             }
 
             ((GDataGAuthRequestFactory)zenmeraDriveContext2.GoogleDocuments.RequestFactory).NumberOfRetries = userSettings.GDATA_REQUEST_RETRY6;
-            ((GDataRequestFactory)((GDataGAuthRequestFactory)zenmeraDriveContext2.GoogleDocuments.RequestFactory)).Proxy = Controller.Proxy;
-            ((GDataRequestFactory)((GDataGAuthRequestFactory)zenmeraDriveContext2.GoogleDocuments.RequestFactory)).KeepAlive = userSettings.USE_KEEPALIVE2;
-            ((GDataRequestFactory)((GDataGAuthRequestFactory)zenmeraDriveContext2.GoogleDocuments.RequestFactory)).Timeout = userSettings.GDATA_REQUEST_TIMEOUT * 1000;
-            ((GDataRequestFactory)((GDataGAuthRequestFactory)zenmeraDriveContext2.GoogleDocuments.RequestFactory)).UseGZip = userSettings.USEZLIB;
+            ((GDataGAuthRequestFactory)zenmeraDriveContext2.GoogleDocuments.RequestFactory).Proxy = Controller.Proxy;
+            ((GDataGAuthRequestFactory)zenmeraDriveContext2.GoogleDocuments.RequestFactory).KeepAlive = userSettings.USE_KEEPALIVE2;
+            ((GDataGAuthRequestFactory)zenmeraDriveContext2.GoogleDocuments.RequestFactory).Timeout = userSettings.GDATA_REQUEST_TIMEOUT * 1000;
+            ((GDataGAuthRequestFactory)zenmeraDriveContext2.GoogleDocuments.RequestFactory).UseGZip = userSettings.USEZLIB;
             ((GDataGAuthRequestFactory)zenmeraDriveContext2.GoogleDocuments.RequestFactory).AccountType = feedMapping.GoogleAccountType;
-            ((GDataRequestFactory)((GDataGAuthRequestFactory)zenmeraDriveContext2.GoogleDocuments.RequestFactory)).UseSSL = true;
+            ((GDataGAuthRequestFactory)zenmeraDriveContext2.GoogleDocuments.RequestFactory).UseSSL = true;
             return zenmeraDriveContext2;
         }
 
         public DocumentsFeed _GetFolderList()
         {
-            DocumentsListQuery query;
-            query = new DocumentsListQuery();
+            DocumentsListQuery query = new DocumentsListQuery();
 
             query.Categories.Add(new QueryCategory(new AtomCategory("folder")));
             query.NumberToRetrieve = 10000;
             query.ShowFolders = true;
             query.ShowDeleted = false;
-            DocumentsFeed Results = m_context.GoogleDocuments.Query(query);
-            return Results;
+            return m_context.GoogleDocuments.Query(query);
 
         }
 
@@ -245,7 +240,7 @@ namespace GarveNo.core
 
         public DocumentEntry UploadFile(DocumentSyncMapping mapping, DocumentEntry documentEntry, string filePath, bool allowConversion, bool allowRevisions)
         {
-            string contentType = GetContentType(filePath + "");
+            string contentType = GetContentType(filePath);
             bool convert = false;
 
             // Conversion is asked for only on new uploads of a type the documents service knows.
@@ -271,9 +266,6 @@ namespace GarveNo.core
 
             string fileName = Controller.MakeSafeFileName(documentEntry.Title.Text);
             string fullOutputPath = Path.Combine(outputPath, fileName);
-
-            Google.GData.Documents.DocumentEntry newEntry = new Google.GData.Documents.DocumentEntry();
-            newEntry.Title.Text = Path.GetFileName(outputPath);
 
             string docType = (string)Google.GData.Documents.DocumentsService.DocumentTypes[Path.GetExtension(fullOutputPath)];
             if (docType == null)
@@ -350,7 +342,7 @@ namespace GarveNo.core
                             int bytesRead = 0;
 
                             long currentFilePosition = 0;
-                            while ((bytesRead = reader.Read(buffer, 0, 1024)) > 0)
+                            while ((bytesRead = reader.Read(buffer, 0, buffer.Length)) > 0)
                             {
                                 currentFilePosition += bytesRead;
                                 if (this.PercentComplete != null)
@@ -486,7 +478,7 @@ namespace GarveNo.core
         {
             if (this.PercentComplete != null)
             {
-                PercentComplete(m_docSyncMapping, (long)e.ProgressPercentage, e.CompleteSize, e.Position);
+                PercentComplete(m_docSyncMapping, e.ProgressPercentage, e.CompleteSize, e.Position);
             }
         }
 
@@ -579,7 +571,7 @@ namespace GarveNo.core
                     {
                         // The relative offset below the root is appended to the local root; for
                         // example "\Docs\A\B" under "\Docs" gives "\A\B".
-                        string offset = fullPath.Substring(m_docSyncMapping.DocumentFolderName.Length); ;
+                        string offset = fullPath.Substring(m_docSyncMapping.DocumentFolderName.Length);
 
                         string outputPath = m_docSyncMapping.localPath + offset;
                         outputPath = outputPath.Replace("\\\\", "\\").Replace('\\', Path.DirectorySeparatorChar);
@@ -669,7 +661,7 @@ namespace GarveNo.core
             int current = 0;
             string googlePath = "";
 
-            List<string> fileFilter = m_docSyncMapping.ExcludeFileSpec.ToLower().Split(new char[] { Convert.ToChar(";") }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            List<string> fileFilter = m_docSyncMapping.ExcludeFileSpec.ToLower().Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
             foreach (AtomEntry entryCopy in feedEntries)
             {
@@ -866,7 +858,6 @@ namespace GarveNo.core
 
                 if (deleteEntries.Count > 0)
                 {
-                    int docDeleteCount = form.GetCheckedCount();
                     current = 0;
                     foreach (frmDeleteItems.DeleteEntry entry in deleteEntries)
                     {
@@ -1172,7 +1163,7 @@ namespace GarveNo.core
 
             Dictionary<string, string> collections = GetCollectionList();
 
-            List<string> filter = m_docSyncMapping.ExcludeFileSpec.ToLower().Split(new char[] { Convert.ToChar(";") }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            List<string> filter = m_docSyncMapping.ExcludeFileSpec.ToLower().Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToList();
             files = files.Where(x => !filter.Contains(Path.GetExtension(x).ToLower())).ToArray();
 
             foreach (string localFile in files)
@@ -1476,7 +1467,6 @@ namespace GarveNo.core
 
                 if (deleteEntries.Count > 0)
                 {
-                    int docDeleteCount = form.GetCheckedCount();
                     current = 0;
                     foreach (frmDeleteItems.DeleteEntry entry in deleteEntries)
                     {

@@ -141,10 +141,5 @@ namespace GarveNo.core
             }
             return selection;
         }
-
-        public int GetCheckedCount()
-        {
-            return lstItems.CheckedItems.Count;
-        }
     }
 }

@@ -39,11 +39,9 @@ namespace GarveNo.core.Tests
             frmDeleteItems form = new frmDeleteItems(frmDeleteItems.DeleteType.Local, frmDeleteItems.DeleteItemType.Document, "/tmp");
             form.AddSelection("a", 1);
             form.AddSelection("b", 2);
-            Assert.Equal(2, form.GetCheckedCount());
 
             ((CheckedListBox)form.Controls.Find("lstItems", true)[0]).SetItemChecked(0, false);
 
-            Assert.Equal(1, form.GetCheckedCount());
             Assert.Equal(new[] { false, true }, form.GetSelection().Select(e => e.Delete).ToArray());
             Assert.Equal(new object[] { 1, 2 }, form.GetSelection().Select(e => e.Object).ToArray());
         }
