@@ -108,10 +108,7 @@ namespace GarveNo.core
 
             // try comparing serialized versions...
             MemoryStream stream1 = new MemoryStream();
-            StreamWriter tw1 = new StreamWriter(stream1);
-
             MemoryStream stream2 = new MemoryStream();
-            StreamWriter tw2 = new StreamWriter(stream2);
 
             XmlSerializer formatter = new XmlSerializer(typeof(DocumentSyncMapping));
             formatter.Serialize(stream1, this);

@@ -54,7 +54,7 @@ namespace GarveNo.core
                     }
                     
                     return true;
-                };
+                }
             }
             catch (Exception ex)
             {
@@ -71,7 +71,7 @@ namespace GarveNo.core
             using (IDbConnection dbconn = GetConnection())
             {
                 // Deletes every row for every feed, not just one feed.
-                string sqlCommand = string.Format(@"DELETE FROM SYNCENTRY");
+                string sqlCommand = @"DELETE FROM SYNCENTRY";
                 using (SQLiteCommand cmd = new SQLiteCommand(sqlCommand, (SQLiteConnection)dbconn))
                 {
                     int i = cmd.ExecuteNonQuery();
@@ -414,9 +414,7 @@ namespace GarveNo.core
                 CreateDatabase(m_controlFile);
             }
 
-            IDbConnection dbconn = null;
-
-            dbconn = new SQLiteConnection(@"Data Source=" + m_controlFile + ";Version=3;New=True;");
+            IDbConnection dbconn = new SQLiteConnection(@"Data Source=" + m_controlFile + ";Version=3;New=True;");
             dbconn.Open();
 
             // Turning off synchronous writes speeds up the many small one-statement connections,
@@ -435,7 +433,6 @@ namespace GarveNo.core
             {
                 using (SQLiteCommand cmd = new SQLiteCommand("SELECT MAX(ID) FROM SyncEntry", (SQLiteConnection)dbconn))
                 {
-                    System.Data.DataSet dataSet = new System.Data.DataSet();
                     // MAX over an empty table gives one NULL row, and GetInt32 on it throws
                     // instead of reaching -1.
                     using (SQLiteDataReader dr = cmd.ExecuteReader())
@@ -464,7 +461,6 @@ namespace GarveNo.core
                 using (SQLiteCommand cmd = new SQLiteCommand(@"SELECT MAX(GOOGLE_LASTUPDATE) FROM SyncEntry WHERE FEEDID = @feedId", (SQLiteConnection)dbconn))
                 {
                     cmd.Parameters.Add(CreateParameter("@feedId", feedId));
-                    System.Data.DataSet dataSet = new System.Data.DataSet();
                     using (SQLiteDataReader dr = cmd.ExecuteReader())
                     {
                         if (dr.HasRows && dr.Read() && !dr.IsDBNull(0))
@@ -488,7 +484,6 @@ namespace GarveNo.core
                 using (SQLiteCommand cmd = new SQLiteCommand(@"SELECT MAX(LOCALFILE_LASTUPDATE) FROM SyncEntry WHERE FEEDID = @feedId", (SQLiteConnection)dbconn))
                 {
                     cmd.Parameters.Add(CreateParameter("@feedId", feedId));
-                    System.Data.DataSet dataSet = new System.Data.DataSet();
                     using (SQLiteDataReader dr = cmd.ExecuteReader())
                     {
                         if (dr.HasRows && dr.Read() && !dr.IsDBNull(0))

@@ -222,9 +222,7 @@ namespace GarveNo.core {
       FILE_VERSION = "2.2";
       XmlSerializer serializer = new XmlSerializer(typeof(UserSettings));
       StringBuilder xmlStr = new StringBuilder();
-      XmlDocument xmlDoc = new XmlDocument();
 
-      serializer = new XmlSerializer(typeof(UserSettings));
       StringWriter stringWriter = new StringWriter(xmlStr);
       serializer.Serialize(stringWriter, this);
       byte[] handmadeStr = Encoding.UTF8.GetBytes(xmlStr.ToString());

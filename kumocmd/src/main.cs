@@ -138,11 +138,6 @@ namespace kumocmd
 			try
 			{
 
-				// version info
-				FileVersionInfo version_info = 
-					FileVersionInfo.GetVersionInfo(
-					Assembly.GetExecutingAssembly().Location);
-					
 				string logfile = GetArgParam("/log",args);
 
 				if (HasArgParam("/config",args) == true)
