@@ -31,9 +31,8 @@ namespace GarveNo.core
 
         public static void UnMapDrive(string driveLetter, string localPath)
         {
-            // 6 is DDD_REMOVE_DEFINITION together with DDD_EXACT_MATCH_ON_REMOVE, so only a
-            // mapping to exactly this path is removed.
-            VolumeFunctions.DefineDosDevice(6, driveLetter, localPath);
+            // Only a mapping to exactly this path is removed.
+            VolumeFunctions.DefineDosDevice(VolumeFunctions.DDD_REMOVE_DEFINITION | VolumeFunctions.DDD_EXACT_MATCH_ON_REMOVE, driveLetter, localPath);
         }
     }
 }

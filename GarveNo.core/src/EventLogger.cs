@@ -43,7 +43,7 @@ namespace GarveNo.core
             if (source != _lastSource)
             {
                 _lastSource = source;
-                System.Diagnostics.Trace.WriteLine("[" + _lastSource + "]", "GarveNo");
+                System.Diagnostics.Trace.WriteLine("[" + _lastSource + "]", ApplicationTraceListener.CATEGORY_GARVENO);
             }
         }
 
@@ -60,12 +60,12 @@ namespace GarveNo.core
             if (source != _lastSource)
             {
                 _lastSource = source;
-                System.Diagnostics.Trace.WriteLine("[" + _lastSource + "]", "GarveNo");
+                System.Diagnostics.Trace.WriteLine("[" + _lastSource + "]", ApplicationTraceListener.CATEGORY_GARVENO);
             }
 
             // Only the "GarveNo" category is written by the application listener, so this
             // category tag is required for the line to appear.
-            System.Diagnostics.Trace.WriteLine(message, "GarveNo");
+            System.Diagnostics.Trace.WriteLine(message, ApplicationTraceListener.CATEGORY_GARVENO);
             System.Diagnostics.Trace.Flush();
         }
     }
